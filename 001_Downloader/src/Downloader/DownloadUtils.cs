@@ -107,7 +107,7 @@ namespace Downloader
 
         /// <summary>
         /// Each loop pass asks for the bytes after the part already on disk and appends them. The
-        /// loop stops after a success, after 3 failures in a row (any bytes received reset this
+        /// loop stops after a success, a cancel, after 3 failures in a row (any bytes received reset this
         /// count), or after 20 failures in total.
         /// </summary>
         public static void DoDownloadWithContinue(object obj)
@@ -115,26 +115,27 @@ namespace Downloader
             bool suceess = false;
 
             DLDetails data = obj as DLDetails;
-            // A single request object is reused on every retry.
-            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(data.URL);
             data.Progress.Initialize(data.ThreadIndex, data.ItemIndex);
             int tries = 0;
             int overAllTries = 0;
-            try
-            {
-                webRequest.Proxy = WebRequest.DefaultWebProxy;
-                webRequest.Proxy.Credentials = CredentialCache.DefaultCredentials;
-
-                if (SetProxyHandler != null) 
-                    SetProxyHandler(webRequest);
-
-            }
-            catch { }
 
             bool downloaded = false;
             
-            while (!downloaded && tries < 3 && overAllTries < 20)
+            while (!downloaded && tries < 3 && overAllTries < 20 && !data.Progress.Cancel)
             {
+                // Each pass sends a request of its own, as a request cannot be sent twice.
+                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(data.URL);
+                try
+                {
+                    webRequest.Proxy = WebRequest.DefaultWebProxy;
+                    webRequest.Proxy.Credentials = CredentialCache.DefaultCredentials;
+
+                    if (SetProxyHandler != null) 
+                        SetProxyHandler(webRequest);
+
+                }
+                catch { }
+
                 try
                 {
                     FileInfo tempFile = new FileInfo(data.FileName);
@@ -153,10 +154,10 @@ namespace Downloader
                         {
                             string[] parts = range.Substring("bytes=".Length).Split(new char[]{'-'});
                         }
-                        // A missing Content-Range header means the server is sending the whole
-                        // file, so the partial file is deleted and the append then starts over
-                        // from an empty file.
-                        if (range == null)
+                        // A missing Content-Range header (an empty string) means the server is
+                        // sending the whole file, so the partial file is deleted and the append
+                        // then starts over from an empty file.
+                        if (string.IsNullOrEmpty(range))
                         {
                             if (tempFile.Exists) tempFile.Delete();
 
@@ -218,8 +219,8 @@ namespace Downloader
                     {
                         try
                         {
-                            // Without a Content-Range header, a failed or finished pass deletes
-                            // the file, so later retries cannot resume from it.
+                            // When no response arrived, range is still null and the partial file
+                            // is deleted, so the next pass starts over.
                             if (range == null && tempFile.Exists) tempFile.Delete();
                         }
                         catch { }
