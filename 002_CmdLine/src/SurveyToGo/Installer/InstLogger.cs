@@ -149,6 +149,7 @@ namespace SurveyToGo.Installer
                 FileStream fs = new FileStream(Log.mLog, FileMode.Open, FileAccess.Read);
                 using (StreamReader reader = new StreamReader(fs))
                 {
+                    JustTheString = reader.ReadToEnd();
                 }
             }
             finally
