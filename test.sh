@@ -1,5 +1,10 @@
 #!/usr/bin/env bash
-# Builds both parts and runs all tests.
+# Builds both parts, the example and the Windows Installer stand-in (stubs/msi), then runs all
+# tests with the stand-in on LD_LIBRARY_PATH and PATH and a products file of their own.
 set -euo pipefail
 cd "$(dirname "$0")"
+make -C stubs/msi
+export LD_LIBRARY_PATH="$PWD/stubs/msi${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+export PATH="$PWD/stubs/msi:$PATH"
+export MSI_PRODUCTS="$(mktemp)"
 dotnet test tests/Tests.csproj
