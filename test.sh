@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 make -C stubs/msi
+dotnet build 001_Downloader/example/Example.csproj
 export LD_LIBRARY_PATH="$PWD/stubs/msi${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 export PATH="$PWD/stubs/msi:$PATH"
 export MSI_PRODUCTS="$(mktemp)"
