@@ -145,7 +145,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CancelEndsResuming()
+        public async Task CancelEndsResuming()
         {
             using (TestServer server = new TestServer(kSize))
             {
@@ -153,8 +153,8 @@ namespace Tests
                 RecordingProgress progress = new RecordingProgress() { CancelOnProgress = true };
                 string error;
                 Task<bool> download = Task.Run(() => Download(server, file, true, progress, out error));
-                Assert.True(download.Wait(30000));
-                Assert.False(download.Result);
+                Assert.Same(download, await Task.WhenAny(download, Task.Delay(30000)));
+                Assert.False(await download);
                 Assert.Equal(1, server.Requests);
             }
         }
