@@ -15,6 +15,7 @@
 #define ERROR_INVALID_PARAMETER 87
 #define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
+#define ERROR_INSTALL_FAILURE 1603
 #define ERROR_UNKNOWN_PRODUCT 1605
 #define ERROR_UNKNOWN_PROPERTY 1608
 #define ERROR_INSTALL_SOURCE_ABSENT 1612
@@ -73,7 +74,7 @@ static int removeProduct(const char *code)
     {
         if (in)
             fclose(in);
-        return ERROR_INSTALL_SOURCE_ABSENT;
+        return ERROR_INSTALL_FAILURE;
     }
     while (fgets(line, LINE_LENGTH, in))
     {
@@ -84,7 +85,7 @@ static int removeProduct(const char *code)
     }
     fclose(in);
     fclose(out);
-    return rename(temp, path) == 0 ? ERROR_SUCCESS : ERROR_INSTALL_SOURCE_ABSENT;
+    return rename(temp, path) == 0 ? ERROR_SUCCESS : ERROR_INSTALL_FAILURE;
 }
 
 int MsiEnumProducts(int iProductIndex, char *lpProductBuf)
