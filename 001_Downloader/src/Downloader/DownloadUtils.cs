@@ -107,8 +107,8 @@ namespace Downloader
 
         /// <summary>
         /// Each loop pass asks for the bytes after the part already on disk and appends them. The
-        /// loop stops after a success, a cancel, after 3 failures in a row (any bytes received reset this
-        /// count), or after 20 failures in total.
+        /// loop stops after a success, a cancel, after 3 failures in a row (any bytes received
+        /// reset this count), or after 20 failures in total.
         /// </summary>
         public static void DoDownloadWithContinue(object obj)
         {
