@@ -17,6 +17,17 @@ namespace Tests
         public CustomSerializer<object> Value;
     }
 
+    public class ItemHolder
+    {
+        public CustomSerializer<Item> Value;
+    }
+
+    public class Probe
+    {
+        public static bool Built;
+        public Probe() { Built = true; }
+    }
+
     public class GenSerializerTests
     {
         static Item Sample()
@@ -106,6 +117,14 @@ namespace Tests
             Assert.Contains("type=\"System.Collections.Generic.List`1[System.Int32]\"", xml);
             Assert.True(GenSerializer.DeSerializeObjectFromString(xml, out back));
             Assert.Equal(new List<int>() { 4, 5 }, (List<int>)back.Value.Parameters);
+        }
+
+        [Fact]
+        public void CustomSerializerBuildsNoOtherType()
+        {
+            ItemHolder back;
+            Assert.False(GenSerializer.DeSerializeObjectFromString("<ItemHolder><Value type=\"Tests.Probe, Tests\"><Probe /></Value></ItemHolder>", out back));
+            Assert.False(Probe.Built);
         }
     }
 }

@@ -389,6 +389,9 @@ namespace Lorbenix.GenericLib
             // The name comes from Type.ToString() and carries no assembly. Type.GetType therefore
             // finds only types in the calling assembly or mscorlib, and returns null otherwise.
             Type t = Type.GetType(reader.GetAttribute("type"));
+            // Only ItemType or a type derived from it is built.
+            if (!typeof(ItemType).IsAssignableFrom(t))
+                throw new InvalidCastException(reader.GetAttribute("type") + " is not a " + typeof(ItemType));
 
             // Reads the wrapper start, one inner element, then the wrapper end. Extra content
             // would break this order.
