@@ -213,10 +213,11 @@ namespace setupstub
                     processStartInfo.StandardOutputEncoding = System.Text.Encoding.Unicode;
                 }
 
-                Process p = Process.Start(processStartInfo);
-
-                if (inWait)
-                    p.WaitForExit();
+                using (Process p = Process.Start(processStartInfo))
+                {
+                    if (inWait)
+                        p.WaitForExit();
+                }
             }
 
         }
