@@ -144,6 +144,34 @@ namespace Tests
             }
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task DownloadWithoutLengthSucceeds(bool inWithContinue)
+        {
+            using (TestServer server = new TestServer(kSize) { Chunked = true })
+            {
+                string file = NewFile();
+                string error;
+                Task<bool> download = Task.Run(() => Download(server, file, inWithContinue, null, out error));
+                Assert.Same(download, await Task.WhenAny(download, Task.Delay(30000)));
+                Assert.True(await download);
+                Assert.Equal(server.Data, File.ReadAllBytes(file));
+            }
+        }
+
+        [Fact]
+        public void NetworkFailureKeepsPartialFile()
+        {
+            TestServer server = new TestServer(kSize);
+            server.Dispose();
+            string file = NewFile();
+            File.WriteAllBytes(file, new byte[30000]);
+            string error;
+            Assert.False(Download(server, file, true, null, out error));
+            Assert.Equal(30000, new FileInfo(file).Length);
+        }
+
         [Fact]
         public async Task CancelEndsResuming()
         {

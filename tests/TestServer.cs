@@ -7,13 +7,15 @@ namespace Tests
 {
     /// <summary>
     /// Serves Data at /file on 127.0.0.1, honouring "Range: bytes=N-" unless IgnoreRange is set;
-    /// with DropFirstAt set, the first response is cut off after that many bytes.
+    /// with DropFirstAt set, the first response is cut off after that many bytes; with Chunked
+    /// set, no length is sent.
     /// </summary>
     class TestServer : IDisposable
     {
         public readonly byte[] Data;
         public readonly string Url;
         public bool IgnoreRange;
+        public bool Chunked;
         public int DropFirstAt = -1;
         public int Requests;
         public string LastRange;
@@ -65,7 +67,10 @@ namespace Tests
                 response.StatusCode = 206;
                 response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", start, Data.Length - 1, Data.Length));
             }
-            response.ContentLength64 = Data.Length - start;
+            if (Chunked)
+                response.SendChunked = true;
+            else
+                response.ContentLength64 = Data.Length - start;
             if (request == 1 && DropFirstAt >= 0)
             {
                 response.OutputStream.Write(Data, start, DropFirstAt);

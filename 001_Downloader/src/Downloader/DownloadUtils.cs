@@ -52,8 +52,9 @@ namespace Downloader
                     {
                         HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
                         int done = 0;
-                        // ContentLength is -1 when the server sends no length; in that case
-                        // success is impossible because done can never equal fileSize.
+                        bool readFailed = false;
+                        // ContentLength is -1 when the server sends no length; then the whole
+                        // stream, read without error, is the file.
                         fileSize = (int)webResponse.ContentLength;
                         data.Progress.Start(data.FileName, data.ThreadIndex, fileSize);
                         using (Stream stream = webResponse.GetResponseStream())
@@ -70,9 +71,11 @@ namespace Downloader
                                 {
                                     bytesSize = stream.Read(downBuffer, 0, kBufferSize);
                                 }
-                                catch
+                                catch (Exception exc)
                                 {
                                     bytesSize = 0;
+                                    readFailed = true;
+                                    data.Progress.FinishError(exc.ToString(), data.ThreadIndex, data.ItemIndex);
                                 }
 
                             }
@@ -80,8 +83,9 @@ namespace Downloader
                             stream.Close();
                         }
                         webResponse.Close();
-                        // If the transfer stops early or is cancelled, neither FinishSuccess nor
-                        // FinishError is called.
+                        if (fileSize < 0 && !readFailed) fileSize = done;
+                        // If the transfer is cancelled, or ends short with no read error, neither
+                        // FinishSuccess nor FinishError is called.
                         suceess = data.Progress.Cancel == false && fileSize == done;
                     }
                     catch (Exception exc)
@@ -93,7 +97,7 @@ namespace Downloader
                 if (suceess)
                 {
                     data.Progress.Success = true;
-                    data.Progress.FinishSuccess(fileSize, data.ThreadIndex, data.ItemIndex);
+                    data.Progress.FinishSuccess(fileSize / 1024 / 1024, data.ThreadIndex, data.ItemIndex);
                 }
             }
             catch (Exception exc)
@@ -141,12 +145,13 @@ namespace Downloader
                     FileInfo tempFile = new FileInfo(data.FileName);
                 
                     string range = null;
+                    bool noResponse = false;
                     long fileSize = 0;
                     try
                     {
                         // Asks for data starting at the current file length, e.g. a 3000-byte
                         // partial file sends "Range: bytes=3000-".
-                        webRequest.AddRange(tempFile.Exists && tempFile.Length > 0 ? (int)tempFile.Length : 0);
+                        webRequest.AddRange(tempFile.Exists && tempFile.Length > 0 ? tempFile.Length : 0);
                         
                         HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
                         range = webResponse.GetResponseHeader("content-range"); 
@@ -175,6 +180,7 @@ namespace Downloader
                             using (Stream stream = webResponse.GetResponseStream())
                             {
                                 int bytesSize;
+                                bool readFailed = false;
                                 long lastOffset = 0;
                                 byte[] downBuffer = new byte[kBufferSize];
                                 bytesSize = stream.Read(downBuffer, 0, kBufferSize);
@@ -197,11 +203,13 @@ namespace Downloader
                                     catch
                                     {
                                         bytesSize = 0;
+                                        readFailed = true;
                                     }
 
                                 }
                                 localFile.Close();
                                 stream.Close();
+                                if (fileSize < 0 && !readFailed) fileSize = bytes;
                             }
                             webResponse.Close();
                             suceess = data.Progress.Cancel == false && bytes == fileSize;
@@ -209,6 +217,7 @@ namespace Downloader
                     }
                     catch (Exception exc)
                     {
+                        noResponse = exc is WebException && ((WebException)exc).Response == null;
                         tries++;
                         overAllTries++;
                         downloaded = false;
@@ -219,9 +228,10 @@ namespace Downloader
                     {
                         try
                         {
-                            // When no response arrived, range is still null and the partial file
-                            // is deleted, so the next pass starts over.
-                            if (range == null && tempFile.Exists) tempFile.Delete();
+                            // When the server answered with an error, range is still null and the
+                            // partial file is deleted, so the next pass starts over. A network
+                            // failure with no answer keeps it for the next pass to resume.
+                            if (range == null && !noResponse && tempFile.Exists) tempFile.Delete();
                         }
                         catch { }
                     }
@@ -229,8 +239,7 @@ namespace Downloader
                     {
                         downloaded = true;
                         data.Progress.Success = true;
-                        // The size passed here is in whole megabytes, using integer division,
-                        // whereas DoDownload passes bytes.
+                        // The size passed here is in whole megabytes, using integer division.
                         data.Progress.FinishSuccess(fileSize / 1024 / 1024, data.ThreadIndex, data.ItemIndex);
                     }
                 }
