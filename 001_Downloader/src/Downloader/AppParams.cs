@@ -14,11 +14,11 @@ namespace Downloader
             set { mRunFile = value; }
         }
 
-        string mVerionFile;
+        string mVersionFile;
         public string VersionFile
         {
-            get { return mVerionFile; }
-            set { mVerionFile = value; }
+            get { return mVersionFile; }
+            set { mVersionFile = value; }
         }
 
 

@@ -21,7 +21,7 @@ namespace Downloader
             DLDetails data = obj as DLDetails;
             data.Progress.Initialize(data.ThreadIndex, data.ItemIndex);
 
-            bool suceess = false;
+            bool success = false;
 
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(data.URL);
             // Proxy setup failures are ignored, so the request is still sent with whatever
@@ -86,7 +86,7 @@ namespace Downloader
                         if (fileSize < 0 && !readFailed) fileSize = done;
                         // If the transfer is cancelled, or ends short with no read error, neither
                         // FinishSuccess nor FinishError is called.
-                        suceess = data.Progress.Cancel == false && fileSize == done;
+                        success = data.Progress.Cancel == false && fileSize == done;
                     }
                     catch (Exception exc)
                     {
@@ -94,7 +94,7 @@ namespace Downloader
                         data.Progress.FinishError(exc.ToString(), data.ThreadIndex, data.ItemIndex);
                     }
                 }
-                if (suceess)
+                if (success)
                 {
                     data.Progress.Success = true;
                     data.Progress.FinishSuccess(fileSize / 1024 / 1024, data.ThreadIndex, data.ItemIndex);
@@ -116,7 +116,7 @@ namespace Downloader
         /// </summary>
         public static void DoDownloadWithContinue(object obj)
         {
-            bool suceess = false;
+            bool success = false;
 
             DLDetails data = obj as DLDetails;
             data.Progress.Initialize(data.ThreadIndex, data.ItemIndex);
@@ -212,7 +212,7 @@ namespace Downloader
                                 if (fileSize < 0 && !readFailed) fileSize = bytes;
                             }
                             webResponse.Close();
-                            suceess = data.Progress.Cancel == false && bytes == fileSize;
+                            success = data.Progress.Cancel == false && bytes == fileSize;
                         }
                     }
                     catch (Exception exc)
@@ -235,7 +235,7 @@ namespace Downloader
                         }
                         catch { }
                     }
-                    if (suceess)
+                    if (success)
                     {
                         downloaded = true;
                         data.Progress.Success = true;
@@ -272,11 +272,11 @@ namespace Downloader
             {
                 // It runs as a background thread, so it does not keep the process alive when the
                 // process exits.
-                Thread m_dlThread = new Thread(inWithContinue ? new ParameterizedThreadStart(DoDownloadWithContinue) : new ParameterizedThreadStart(DoDownload)) { IsBackground = true };
-                m_dlThread.Start(data);
+                Thread dlThread = new Thread(inWithContinue ? new ParameterizedThreadStart(DoDownloadWithContinue) : new ParameterizedThreadStart(DoDownload)) { IsBackground = true };
+                dlThread.Start(data);
                 if (inWait)
                 {
-                    m_dlThread.Join();
+                    dlThread.Join();
                     if (string.IsNullOrEmpty(data.Progress.Error) == false)
                         outError = data.Progress.Error;
                 }

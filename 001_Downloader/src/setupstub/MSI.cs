@@ -91,7 +91,7 @@ namespace setupstub
             STGInstall[] installs = EnumSTGInstalls();
             foreach (STGInstall si in installs)
             {
-                UnisntallAndWait(si.ProductID, si.LocalPackage, true);
+                UninstallAndWait(si.ProductID, si.LocalPackage, true);
             }
         }
         class STGInstall
@@ -111,7 +111,7 @@ namespace setupstub
            
             // One 512-character buffer is reused for the product code and for every property read,
             // so each value must be copied out with ToString before the next call overwrites it.
-            System.Text.StringBuilder o = new System.Text.StringBuilder(512);
+            System.Text.StringBuilder buffer = new System.Text.StringBuilder(512);
             Int32 len = 512;
             string key;
 
@@ -120,34 +120,34 @@ namespace setupstub
             // The index is post-incremented, so enumeration starts at 0 and asks for the next
             // index each pass; any result other than success, including ERROR_NO_MORE_ITEMS, ends
             // the loop.
-            r = MsiEnumProducts(i++, o);
+            r = MsiEnumProducts(i++, buffer);
             while (r == ERROR_SUCCESS)
             {
-                key = o.ToString();
+                key = buffer.ToString();
 
                 // len is both input capacity and output length, so it has to be reset to 512
                 // before every MsiGetProductInfo call or a shorter earlier value would limit the
                 // next read.
                 len = 512;
-                r = MsiGetProductInfo(key, "Publisher", o, ref len);
+                r = MsiGetProductInfo(key, "Publisher", buffer, ref len);
                 if (r == ERROR_SUCCESS)
                 {
-                    if (o.ToString().Contains("Lorbenix"))
+                    if (buffer.ToString().Contains("Lorbenix"))
                     {
                         len = 512;
                         // The return code of this call is not checked; if it fails, the buffer
                         // still holds the Publisher text, which then fails both tests below and
                         // the product is skipped.
-                        r = MsiGetProductInfo(key, "HelpTelephone", o, ref len);
-                        string telephone = o.ToString();
+                        r = MsiGetProductInfo(key, "HelpTelephone", buffer, ref len);
+                        string telephone = buffer.ToString();
                         // An empty HelpTelephone also counts as a match.
                         if (telephone == string.Empty || telephone == "support@lorbenix.net")
                         {
                             len = 512;
-                            r = MsiGetProductInfo(key, "InstalledProductName", o, ref len);
+                            r = MsiGetProductInfo(key, "InstalledProductName", buffer, ref len);
                             if (r == ERROR_SUCCESS)
                             {
-                                if (o.ToString().Contains("SurveyToGo"))
+                                if (buffer.ToString().Contains("SurveyToGo"))
                                 {
                                     STGInstall stg = new STGInstall();
 
@@ -157,12 +157,12 @@ namespace setupstub
                                     // Return codes for InstallSource and LocalPackage are not
                                     // checked, so on failure these fields get whatever text was
                                     // left in the buffer.
-                                    r = MsiGetProductInfo(key, "InstallSource", o, ref len);
-                                    stg.InstallPath = o.ToString();
+                                    r = MsiGetProductInfo(key, "InstallSource", buffer, ref len);
+                                    stg.InstallPath = buffer.ToString();
 
                                     len = 512;
-                                    r = MsiGetProductInfo(key, "LocalPackage", o, ref len);
-                                    stg.LocalPackage = o.ToString();
+                                    r = MsiGetProductInfo(key, "LocalPackage", buffer, ref len);
+                                    stg.LocalPackage = buffer.ToString();
 
                                     installs.Add(stg);
                                 }
@@ -170,7 +170,7 @@ namespace setupstub
                         }
                     }
                 }
-                r = MsiEnumProducts(i++, o);
+                r = MsiEnumProducts(i++, buffer);
             }
             return installs.ToArray();
 
@@ -178,17 +178,17 @@ namespace setupstub
 
         // Does a MSI uninstall and waits (or not) for completion.
         // FYI: You could just as easily AND should install using MsiInstallProduct
-        static void UnisntallAndWait(string inProductID, string inPath, bool inWait)
+        static void UninstallAndWait(string inProductID, string inPath, bool inWait)
         {
 
             // True only when MsiConfigureProduct reported success, which means the msiexec
             // fallback is skipped.
-            bool tryMSIConfigure = false;
+            bool msiConfigureSucceeded = false;
             try
             {
                 // REF: http://msdn.microsoft.com/library/default.asp?url=/library/en-us/msi/setup/msiconfigureproduct.asp
                 if (MsiConfigureProduct(inProductID, (Int32)eINSTALLLEVEL.INSTALLLEVEL_DEFAULT, (int)eINSTALLSTATE.INSTALLSTATE_ABSENT) == ERROR_SUCCESS)
-                    tryMSIConfigure = true;
+                    msiConfigureSucceeded = true;
             }
             catch
             {
@@ -197,7 +197,7 @@ namespace setupstub
             }
 
             // The msiexec fallback receives the product code rather than a package path.
-            if (tryMSIConfigure == false)
+            if (msiConfigureSucceeded == false)
             {
 
                 // uses an external process to uninstall the app
