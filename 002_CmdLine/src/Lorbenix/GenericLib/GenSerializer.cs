@@ -219,7 +219,6 @@ namespace Lorbenix.GenericLib
                 xtw = new XmlTextWriter(sw, inEncoding);
 
                 xs.Serialize(xtw, inObject, ns);
-                sw = xtw.BaseStream as MemoryStream;
 
                 outXML = inEncoding.GetString(sw.ToArray());
 
@@ -251,19 +250,18 @@ namespace Lorbenix.GenericLib
             Boolean outReturnValue = false;
             outErrors = String.Empty;
             MemoryStream ms = null;
-            XmlTextReader xtw = null;
+            XmlTextReader xtr = null;
             XmlSerializer xs = null;
             outObject = null;
             try
             {
-                ms = new MemoryStream();
                 xs = new XmlSerializer(typeof(T));
                 ms = new MemoryStream(inEncoding.GetBytes(inString));
-                xtw = new XmlTextReader(ms);
+                xtr = new XmlTextReader(ms);
                 // With no resolver, external DTDs and entities are not fetched.
-                xtw.XmlResolver = null;
+                xtr.XmlResolver = null;
 
-                outObject = (T)xs.Deserialize(xtw);
+                outObject = (T)xs.Deserialize(xtr);
 
                 outReturnValue = true;
             }
@@ -276,8 +274,8 @@ namespace Lorbenix.GenericLib
             {
                 if (ms != null)
                     ms.Close();
-                if (xtw != null)
-                    xtw.Close();
+                if (xtr != null)
+                    xtr.Close();
             }
 
             return outReturnValue;
@@ -322,7 +320,6 @@ namespace Lorbenix.GenericLib
                 }
                 else
                 {
-                    sr = new StringReader(inString);
                     outObject = (T)xs.Deserialize(sr);
                 }
                 outReturnValue = true;
